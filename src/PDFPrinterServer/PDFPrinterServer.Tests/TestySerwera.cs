@@ -1,0 +1,61 @@
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace PDFPrinterServer.Tests
+{
+    public class TestySerwera
+    {
+        [Fact]
+        public void Drukuje_i_usuwa_pliki_z_pluginem_a_inne_zostawia()
+        {
+            using (Serwer serwer = new Serwer())
+            {
+                int przed = Serwer.OstatnieZadanie();
+                serwer.Uruchom();
+                string txt = serwer.Plik("a.txt"), pdf = serwer.Plik("b.pdf"), doc = serwer.Plik("c.doc");
+                Assert.True(Serwer.Czekaj(() => !File.Exists(txt) && !File.Exists(pdf)));
+                Assert.Equal(2, Serwer.Zadania().Count(z => z > przed));
+                Assert.True(File.Exists(doc));
+                string dziennik = serwer.Dziennik();
+                Assert.Contains("Uruchomienie serwera drukowania plików PDF", dziennik);
+                Assert.Contains("Wysłano do drukarki plik: watched/a.txt", dziennik);
+                Assert.Contains("Wysłano do drukarki plik: watched/b.pdf", dziennik);
+                serwer.Zatrzymaj();
+            }
+        }
+
+        [Fact]
+        public void Nieznana_drukarka_ustepuje_domyslnej_a_plugin_bez_sciezki_konczy_wczytywanie()
+        {
+            using (Serwer serwer = new Serwer(Serwer.Konfiguracja("watched", "Nieznana", Serwer.Plugin("txt"), Serwer.Plugin("pdf", ""), Serwer.Plugin("rtf"))))
+            {
+                int przed = Serwer.OstatnieZadanie();
+                serwer.Uruchom();
+                string txt = serwer.Plik("a.txt"), rtf = serwer.Plik("b.rtf");
+                Assert.True(Serwer.Czekaj(() => !File.Exists(txt)));
+                Assert.Equal(1, Serwer.Zadania().Count(z => z > przed));
+                Assert.True(File.Exists(rtf));
+                string dziennik = serwer.Dziennik();
+                Assert.Contains("Błędna nazwa drukarki używanej do druku w pliku konfiguracyjnym. Użyto drukarki domyślnej.", dziennik);
+                Assert.Contains("Wystąpił błąd podczas wczytywania pluginu dla plików pdf", dziennik);
+                Assert.DoesNotContain("plików rtf", dziennik);
+                serwer.Zatrzymaj();
+            }
+        }
+
+        [Fact]
+        public void Brak_katalogu_obserwowanego_konczy_serwer_bledem_krytycznym()
+        {
+            using (Serwer serwer = new Serwer(Serwer.Konfiguracja("brak", "PDF", Serwer.Plugin("txt"))))
+            {
+                serwer.Uruchom();
+                Assert.True(serwer.Proces.WaitForExit(10000));
+                Assert.Equal(1651 % 256, serwer.Proces.ExitCode);
+                string dziennik = serwer.Dziennik();
+                Assert.Contains("Katalog obserwowany, określony w pliku konfiguracyjnym: brak, nie istnieje.", dziennik);
+                Assert.Contains("Wystąpił błąd krytyczny, nastąpi niezwłoczne zamknięcie aplikacji.", dziennik);
+            }
+        }
+    }
+}
