@@ -26,6 +26,25 @@ namespace PDFPrinterServer.Tests
         }
 
         [Fact]
+        public void Plik_usuniety_przed_wydrukiem_wychodzi_z_kolejki()
+        {
+            using (Serwer serwer = new Serwer())
+            {
+                int przed = Serwer.OstatnieZadanie();
+                serwer.Uruchom();
+                string x = serwer.Plik("x.txt");
+                Assert.True(Serwer.Czekaj(() => serwer.Dziennik().Contains("Utworzono plik: watched/x.txt")));
+                File.Delete(x);
+                Assert.True(Serwer.Czekaj(() => serwer.Dziennik().Contains("Usunieto plik: x.txt")));
+                string y = serwer.Plik("y.txt");
+                Assert.True(Serwer.Czekaj(() => !File.Exists(y)));
+                Assert.Equal(1, Serwer.Zadania().Count(z => z > przed));
+                Assert.False(serwer.Proces.HasExited);
+                serwer.Zatrzymaj();
+            }
+        }
+
+        [Fact]
         public void Nieznana_drukarka_ustepuje_domyslnej_a_plugin_bez_sciezki_konczy_wczytywanie()
         {
             using (Serwer serwer = new Serwer(Serwer.Konfiguracja("watched", "Nieznana", Serwer.Plugin("txt"), Serwer.Plugin("pdf", ""), Serwer.Plugin("rtf"))))

@@ -31,7 +31,7 @@ namespace PDFPrinterServer
 
         private void sprawdz_rozmiar()
         {
-            while (true)
+            while (File.Exists(nazwa_pliku))
             {
                 long foo = new FileInfo(nazwa_pliku).Length;
                 if ((foo == stary_rozmiar) && (wydrukowany != true))
