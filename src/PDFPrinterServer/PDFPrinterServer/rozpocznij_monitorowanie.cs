@@ -42,7 +42,7 @@ namespace PDFPrinterServer
                 {
                     plik foo = new plik(e.FullPath, new FileInfo(e.FullPath).Length);
                     foo.Wydrukowano += new plik.WydrukowanoEventHandler(pliczek_Wydrukowano);
-                    kolejka_plikow.Add(foo);
+                    lock (kolejka_plikow) kolejka_plikow.Add(foo);
                     logowanie.loguj("Utworzono plik: " + e.FullPath, EventLogEntryType.Information);
                 }
             }
@@ -57,7 +57,7 @@ namespace PDFPrinterServer
             if (zmienne.rozszerzenia_mini.Contains(e.Name.Split('.')[e.Name.Split('.').Length - 1]))
             {
                 logowanie.loguj("Usunieto plik: " + e.Name, EventLogEntryType.Information);
-                kolejka_plikow.RemoveAll((file) => file.nazwa_pliku.Equals(e.FullPath, StringComparison.OrdinalIgnoreCase));
+                lock (kolejka_plikow) kolejka_plikow.RemoveAll((file) => file.nazwa_pliku.Equals(e.FullPath, StringComparison.OrdinalIgnoreCase));
             }
         }
 
@@ -66,7 +66,7 @@ namespace PDFPrinterServer
         private void pliczek_Wydrukowano(object sender, EventArgs e) {
             try
             {
-                kolejka_plikow.Remove((plik)sender);
+                lock (kolejka_plikow) kolejka_plikow.Remove((plik)sender);
                 File.Delete(((plik)sender).nazwa_pliku);
             }
             catch (Exception exc)
