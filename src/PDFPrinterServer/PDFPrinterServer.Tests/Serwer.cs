@@ -91,7 +91,7 @@ namespace PDFPrinterServer.Tests
             return true;
         }
 
-        /// <summary>Numery zadań, które przyjęła kolejka CUPS "PDF".</summary>
+        /// <summary>Numery zadań z treścią, które przyjęła kolejka CUPS "PDF".</summary>
         public static int[] Zadania()
         {
             ProcessStartInfo info = new ProcessStartInfo("lpstat", "-W all -o PDF");
@@ -101,7 +101,7 @@ namespace PDFPrinterServer.Tests
             {
                 string wynik = lpstat.StandardOutput.ReadToEnd();
                 lpstat.WaitForExit();
-                return wynik.Split('\n').Where(l => l.StartsWith("PDF-")).Select(l => int.Parse(l.Split(' ')[0].Substring(4))).ToArray();
+                return wynik.Split('\n').Select(l => l.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)).Where(z => z.Length > 2 && z[0].StartsWith("PDF-") && z[2] != "0").Select(z => int.Parse(z[0].Substring(4))).ToArray();
             }
         }
 

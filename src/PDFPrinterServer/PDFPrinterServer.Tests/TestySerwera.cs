@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace PDFPrinterServer.Tests
@@ -40,6 +41,25 @@ namespace PDFPrinterServer.Tests
                 Assert.True(Serwer.Czekaj(() => !File.Exists(y)));
                 Assert.Equal(1, Serwer.Zadania().Count(z => z > przed));
                 Assert.False(serwer.Proces.HasExited);
+                serwer.Zatrzymaj();
+            }
+        }
+
+        [Fact]
+        public void Plik_pusty_przy_pierwszym_sprawdzeniu_czeka_na_tresc()
+        {
+            using (Serwer serwer = new Serwer())
+            {
+                int przed = Serwer.OstatnieZadanie();
+                serwer.Uruchom();
+                using (StreamWriter pisarz = new StreamWriter(Path.Combine(serwer.Obserwowany, "s.txt")))
+                {
+                    Assert.True(Serwer.Czekaj(() => serwer.Dziennik().Contains("Utworzono plik: watched/s.txt")));
+                    Thread.Sleep(1000);
+                    pisarz.WriteLine("tekst");
+                }
+                Assert.True(Serwer.Czekaj(() => !File.Exists(Path.Combine(serwer.Obserwowany, "s.txt"))));
+                Assert.Equal(1, Serwer.Zadania().Count(z => z > przed));
                 serwer.Zatrzymaj();
             }
         }

@@ -12,7 +12,7 @@ namespace PDFPrinterServer
 
         public string nazwa_pliku;
         private long rozmiar;
-        private long stary_rozmiar;
+        private long stary_rozmiar = -1;
         private bool wydrukowany;
 
         public event WydrukowanoEventHandler Wydrukowano;
