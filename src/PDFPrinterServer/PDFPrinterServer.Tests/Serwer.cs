@@ -20,6 +20,7 @@ namespace PDFPrinterServer.Tests
         public string Katalog = Path.Combine(Path.GetTempPath(), "pdfserwer-" + Guid.NewGuid().ToString("N"));
         public string Obserwowany;
         public Process Proces;
+        private int ostatnieZadanie = Zadania().DefaultIfEmpty(0).Max();
 
         public Serwer(string konfiguracja = null)
         {
@@ -92,7 +93,7 @@ namespace PDFPrinterServer.Tests
         }
 
         /// <summary>Numery zadań z treścią, które przyjęła kolejka CUPS "PDF".</summary>
-        public static int[] Zadania()
+        private static int[] Zadania()
         {
             ProcessStartInfo info = new ProcessStartInfo("lpstat", "-W all -o PDF");
             info.UseShellExecute = false;
@@ -105,9 +106,10 @@ namespace PDFPrinterServer.Tests
             }
         }
 
-        public static int OstatnieZadanie()
+        /// <summary>Ile zadań z treścią przyjęła kolejka od utworzenia tego serwera.</summary>
+        public int NoweZadania()
         {
-            return Zadania().DefaultIfEmpty(0).Max();
+            return Zadania().Count(z => z > ostatnieZadanie);
         }
 
         public void Dispose()

@@ -12,11 +12,10 @@ namespace PDFPrinterServer.Tests
         {
             using (Serwer serwer = new Serwer())
             {
-                int przed = Serwer.OstatnieZadanie();
                 serwer.Uruchom();
                 string txt = serwer.Plik("a.txt"), pdf = serwer.Plik("b.pdf"), doc = serwer.Plik("c.doc");
                 Assert.True(Serwer.Czekaj(() => !File.Exists(txt) && !File.Exists(pdf)));
-                Assert.Equal(2, Serwer.Zadania().Count(z => z > przed));
+                Assert.Equal(2, serwer.NoweZadania());
                 Assert.True(File.Exists(doc));
                 string dziennik = serwer.Dziennik();
                 Assert.Contains("Uruchomienie serwera drukowania plików PDF", dziennik);
@@ -31,7 +30,6 @@ namespace PDFPrinterServer.Tests
         {
             using (Serwer serwer = new Serwer())
             {
-                int przed = Serwer.OstatnieZadanie();
                 serwer.Uruchom();
                 string x = serwer.Plik("x.txt");
                 Assert.True(Serwer.Czekaj(() => serwer.Dziennik().Contains("Utworzono plik: watched/x.txt")));
@@ -39,7 +37,7 @@ namespace PDFPrinterServer.Tests
                 Assert.True(Serwer.Czekaj(() => serwer.Dziennik().Contains("Usunieto plik: x.txt")));
                 string y = serwer.Plik("y.txt");
                 Assert.True(Serwer.Czekaj(() => !File.Exists(y)));
-                Assert.Equal(1, Serwer.Zadania().Count(z => z > przed));
+                Assert.Equal(1, serwer.NoweZadania());
                 Assert.False(serwer.Proces.HasExited);
                 serwer.Zatrzymaj();
             }
@@ -50,16 +48,16 @@ namespace PDFPrinterServer.Tests
         {
             using (Serwer serwer = new Serwer())
             {
-                int przed = Serwer.OstatnieZadanie();
                 serwer.Uruchom();
-                using (StreamWriter pisarz = new StreamWriter(Path.Combine(serwer.Obserwowany, "s.txt")))
+                string sciezka = Path.Combine(serwer.Obserwowany, "s.txt");
+                using (StreamWriter pisarz = new StreamWriter(sciezka))
                 {
                     Assert.True(Serwer.Czekaj(() => serwer.Dziennik().Contains("Utworzono plik: watched/s.txt")));
                     Thread.Sleep(1000);
                     pisarz.WriteLine("tekst");
                 }
-                Assert.True(Serwer.Czekaj(() => !File.Exists(Path.Combine(serwer.Obserwowany, "s.txt"))));
-                Assert.Equal(1, Serwer.Zadania().Count(z => z > przed));
+                Assert.True(Serwer.Czekaj(() => !File.Exists(sciezka)));
+                Assert.Equal(1, serwer.NoweZadania());
                 serwer.Zatrzymaj();
             }
         }
@@ -69,11 +67,10 @@ namespace PDFPrinterServer.Tests
         {
             using (Serwer serwer = new Serwer(Serwer.Konfiguracja("watched", "Nieznana", Serwer.Plugin("txt"), Serwer.Plugin("pdf", ""), Serwer.Plugin("rtf"))))
             {
-                int przed = Serwer.OstatnieZadanie();
                 serwer.Uruchom();
                 string txt = serwer.Plik("a.txt"), rtf = serwer.Plik("b.rtf");
                 Assert.True(Serwer.Czekaj(() => !File.Exists(txt)));
-                Assert.Equal(1, Serwer.Zadania().Count(z => z > przed));
+                Assert.Equal(1, serwer.NoweZadania());
                 Assert.True(File.Exists(rtf));
                 string dziennik = serwer.Dziennik();
                 Assert.Contains("Błędna nazwa drukarki używanej do druku w pliku konfiguracyjnym. Użyto drukarki domyślnej.", dziennik);

@@ -65,14 +65,13 @@ namespace PDFPrinterServer.Tests
                 Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(serwer.Katalog, "log"));
                 try
                 {
-                    int przed = Serwer.OstatnieZadanie();
                     Program.monitoring = true;
                     Thread watek = new Thread(Program.ServerStart);
                     watek.Start();
                     Assert.True(Serwer.Czekaj(() => serwer.Dziennik().Contains("Pomyślnie rozpoczęto monitorowanie")));
                     string txt = serwer.Plik("a.txt");
                     Assert.True(Serwer.Czekaj(() => !File.Exists(txt)));
-                    Assert.Equal(1, Serwer.Zadania().Count(z => z > przed));
+                    Assert.Equal(1, serwer.NoweZadania());
                     Assert.True(watek.IsAlive);
                     Program.monitoring = false;
                     Assert.True(watek.Join(5000));
