@@ -36,9 +36,10 @@ namespace PDFPrinterServer.Tests
             }
         }
 
+        /// <summary>config.xml; drukarka to treść elementu printer.</summary>
         public static string Konfiguracja(string katalog, string drukarka, params string[] wtyczki)
         {
-            return "<config><directory>" + katalog + "</directory><printer><name>" + drukarka + "</name></printer>" + string.Concat(wtyczki) + "</config>";
+            return "<config><directory>" + katalog + "</directory><printer>" + drukarka + "</printer>" + string.Concat(wtyczki) + "</config>";
         }
 
         public static string Plugin(string typ, string sciezka = "/usr/bin/lp")

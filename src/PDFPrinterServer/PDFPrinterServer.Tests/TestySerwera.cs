@@ -13,9 +13,9 @@ namespace PDFPrinterServer.Tests
             using (Serwer serwer = new Serwer())
             {
                 serwer.Uruchom();
-                string txt = serwer.Plik("a.txt"), pdf = serwer.Plik("b.pdf"), doc = serwer.Plik("c.doc");
-                Assert.True(Serwer.Czekaj(() => !File.Exists(txt) && !File.Exists(pdf)));
-                Assert.Equal(2, serwer.NoweZadania());
+                string txt = serwer.Plik("a.txt"), pdf = serwer.Plik("b.pdf"), duzy = serwer.Plik("d.PDF"), doc = serwer.Plik("c.doc");
+                Assert.True(Serwer.Czekaj(() => !File.Exists(txt) && !File.Exists(pdf) && !File.Exists(duzy)));
+                Assert.Equal(3, serwer.NoweZadania());
                 Assert.True(File.Exists(doc));
                 string dziennik = serwer.Dziennik();
                 Assert.Contains("Uruchomienie serwera drukowania plików PDF", dziennik);
@@ -65,7 +65,7 @@ namespace PDFPrinterServer.Tests
         [Fact]
         public void Nieznana_drukarka_ustepuje_domyslnej_a_plugin_bez_sciezki_konczy_wczytywanie()
         {
-            using (Serwer serwer = new Serwer(Serwer.Konfiguracja("watched", "Nieznana", Serwer.Plugin("txt"), Serwer.Plugin("pdf", ""), Serwer.Plugin("rtf"))))
+            using (Serwer serwer = new Serwer(Serwer.Konfiguracja("watched", "<!-- drukarka --><name>Nieznana</name>", Serwer.Plugin("txt"), Serwer.Plugin("pdf", ""), Serwer.Plugin("rtf"))))
             {
                 serwer.Uruchom();
                 string txt = serwer.Plik("a.txt"), rtf = serwer.Plik("b.rtf");
@@ -83,7 +83,7 @@ namespace PDFPrinterServer.Tests
         [Fact]
         public void Brak_katalogu_obserwowanego_konczy_serwer_bledem_krytycznym()
         {
-            using (Serwer serwer = new Serwer(Serwer.Konfiguracja("brak", "PDF", Serwer.Plugin("txt"))))
+            using (Serwer serwer = new Serwer(Serwer.Konfiguracja("brak", "<name>PDF</name>", Serwer.Plugin("txt"))))
             {
                 serwer.Uruchom();
                 Assert.True(serwer.Proces.WaitForExit(10000));

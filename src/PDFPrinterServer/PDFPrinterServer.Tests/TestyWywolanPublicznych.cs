@@ -16,7 +16,7 @@ namespace PDFPrinterServer.Tests
             File.Delete(Path.Combine(serwer.Katalog, "config.xml"));
             if (zKonfiguracja)
             {
-                File.WriteAllText(Path.Combine(serwer.Katalog, "config.xml"), Serwer.Konfiguracja(serwer.Obserwowany, "PDF", Serwer.Plugin("txt")));
+                File.WriteAllText(Path.Combine(serwer.Katalog, "config.xml"), Serwer.Konfiguracja(serwer.Obserwowany, "PDF", Serwer.Plugin("TXT")));
             }
             Environment.CurrentDirectory = serwer.Katalog;
             zmienne.rozszerzenia = new List<extension>();
@@ -72,6 +72,7 @@ namespace PDFPrinterServer.Tests
                     string txt = serwer.Plik("a.txt");
                     Assert.True(Serwer.Czekaj(() => !File.Exists(txt)));
                     Assert.Equal(1, serwer.NoweZadania());
+                    Assert.DoesNotContain("Błędna nazwa drukarki", serwer.Dziennik());
                     Assert.True(watek.IsAlive);
                     Program.monitoring = false;
                     Assert.True(watek.Join(5000));

@@ -38,7 +38,7 @@ namespace PDFPrinterServer
         {
             try
             {
-                if (zmienne.rozszerzenia_mini.Contains(e.Name.Split('.')[e.Name.Split('.').Length - 1]))    //  jeżeli obsługuje
+                if (zmienne.rozszerzenia_mini.Contains(e.Name.Split('.')[e.Name.Split('.').Length - 1].ToLowerInvariant()))    //  jeżeli obsługuje
                 {
                     plik foo = new plik(e.FullPath, new FileInfo(e.FullPath).Length);
                     foo.Wydrukowano += new plik.WydrukowanoEventHandler(pliczek_Wydrukowano);
@@ -54,7 +54,7 @@ namespace PDFPrinterServer
 
         private void obserwator_Deleted(object sender, FileSystemEventArgs e)
         {
-            if (zmienne.rozszerzenia_mini.Contains(e.Name.Split('.')[e.Name.Split('.').Length - 1]))
+            if (zmienne.rozszerzenia_mini.Contains(e.Name.Split('.')[e.Name.Split('.').Length - 1].ToLowerInvariant()))
             {
                 logowanie.loguj("Usunieto plik: " + e.Name, EventLogEntryType.Information);
                 lock (kolejka_plikow) kolejka_plikow.RemoveAll((file) => file.nazwa_pliku.Equals(e.FullPath, StringComparison.OrdinalIgnoreCase));

@@ -73,9 +73,9 @@ namespace PDFPrinterServer
                 {
                     foreach (XmlNode node in printers)
                     {
-                        if (node.HasChildNodes)
+                        if (node.SelectSingleNode("*") != null)
                         {
-                            foreach (XmlElement el in node.ChildNodes)
+                            foreach (XmlNode el in node.ChildNodes)
                             {
                                 if (String.Equals(el.Name, "name", StringComparison.OrdinalIgnoreCase))
                                 {
@@ -86,7 +86,7 @@ namespace PDFPrinterServer
                         }
                         else
                         {
-                            if (String.Equals(node.Name, "name", StringComparison.OrdinalIgnoreCase))
+                            if (String.Equals(node.Name, "printer", StringComparison.OrdinalIgnoreCase))
                             {
                                 Printer = node.InnerText;
                             }
@@ -139,7 +139,7 @@ namespace PDFPrinterServer
                         {
                             extension temp = new extension(type, path, before_filename, before_printername);
                             rozszerzenia.Add(temp);
-                            rozszerzenia_mini.Add(type);
+                            rozszerzenia_mini.Add(type.ToLowerInvariant());
                             logowanie.loguj("Pomyślnie załadowano plugin dla plików " + type, EventLogEntryType.Information);
                         }
                         else
