@@ -42,7 +42,7 @@ namespace PDFPrinterServer
         {
             try
             {
-                string foo;
+                string argumenty;
                 string[] ext = FileName.Split('.');
                 wczytaj_plugin(ext[ext.Length - 1].ToLowerInvariant());
 
@@ -51,13 +51,13 @@ namespace PDFPrinterServer
 
                 if (Printer != "")
                 {
-                    foo = plugin.beforeFileName + " \"" + FileName + "\" " + plugin.beforePrinterName + " \"" + Printer + "\"";
+                    argumenty = plugin.beforeFileName + " \"" + FileName + "\" " + plugin.beforePrinterName + " \"" + Printer + "\"";
                 }
                 else
                 {
                     if (DefaultPrinterName != "")
                     {
-                        foo = plugin.beforeFileName + " \"" + FileName + "\" " + plugin.beforePrinterName + " \"" + DefaultPrinterName + "\"";
+                        argumenty = plugin.beforeFileName + " \"" + FileName + "\" " + plugin.beforePrinterName + " \"" + DefaultPrinterName + "\"";
                     }
                     else
                     {
@@ -68,7 +68,7 @@ namespace PDFPrinterServer
                 Process proc = new Process();
                 ProcessStartInfo info = new ProcessStartInfo();
                 info.FileName = plugin.path;
-                info.Arguments = foo;
+                info.Arguments = argumenty;
 
 
 
@@ -101,8 +101,8 @@ namespace PDFPrinterServer
 
         private void wczytaj_plugin(string fileExt)
         {
-            int foo = zmienne.rozszerzenia_mini.IndexOf(fileExt);
-            if (foo == -1)
+            int indeks = zmienne.rozszerzenia_mini.IndexOf(fileExt);
+            if (indeks == -1)
             {
                 logowanie.loguj("Brak pluginu odpowiedzialnego za obsługę pliku o rozszerzeniu " + fileExt + ". Nie wydrukowano pliku.", EventLogEntryType.Error);
                 throw new Exception("Brak pluginu");
@@ -110,7 +110,7 @@ namespace PDFPrinterServer
             else
             {
                 try {
-                    plugin = zmienne.rozszerzenia[foo];
+                    plugin = zmienne.rozszerzenia[indeks];
                 }
                 catch (Exception e)
                 {

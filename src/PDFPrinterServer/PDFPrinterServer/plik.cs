@@ -33,15 +33,15 @@ namespace PDFPrinterServer
         {
             while (File.Exists(nazwa_pliku))
             {
-                long foo = new FileInfo(nazwa_pliku).Length;
-                if ((foo == stary_rozmiar) && (wydrukowany != true))
+                long nowy_rozmiar = new FileInfo(nazwa_pliku).Length;
+                if ((nowy_rozmiar == stary_rozmiar) && (wydrukowany != true))
                 {
                     drukuj();
                     sprawdzanie.Abort();
                 }
                 else
                 {
-                    stary_rozmiar = foo;
+                    stary_rozmiar = nowy_rozmiar;
                 }
 
                 Thread.Sleep(5000);

@@ -40,9 +40,9 @@ namespace PDFPrinterServer
             {
                 if (zmienne.rozszerzenia_mini.Contains(e.Name.Split('.')[e.Name.Split('.').Length - 1].ToLowerInvariant()))    //  jeżeli obsługuje
                 {
-                    plik foo = new plik(e.FullPath, new FileInfo(e.FullPath).Length);
-                    foo.Wydrukowano += new plik.WydrukowanoEventHandler(pliczek_Wydrukowano);
-                    lock (kolejka_plikow) kolejka_plikow.Add(foo);
+                    plik pliczek = new plik(e.FullPath, new FileInfo(e.FullPath).Length);
+                    pliczek.Wydrukowano += new plik.WydrukowanoEventHandler(pliczek_Wydrukowano);
+                    lock (kolejka_plikow) kolejka_plikow.Add(pliczek);
                     logowanie.loguj("Utworzono plik: " + e.FullPath, EventLogEntryType.Information);
                 }
             }

@@ -178,13 +178,13 @@ namespace PDFPrinterServer
 
         public static bool Zapisz()
         {
-            bool foostatus;
+            bool zapisano;
             if ((ObserwowanyKatalog.Length > 0) && (Printer.Length > 0))
             {
                 try
                 {
-                    FileStream foo = new FileStream("config.xml", FileMode.Create);
-                    XmlTextWriter cout = new XmlTextWriter(foo, System.Text.Encoding.UTF8);
+                    FileStream strumien = new FileStream("config.xml", FileMode.Create);
+                    XmlTextWriter cout = new XmlTextWriter(strumien, System.Text.Encoding.UTF8);
                     cout.Formatting = Formatting.Indented;
 
                     cout.WriteStartDocument();
@@ -212,20 +212,20 @@ namespace PDFPrinterServer
 
                     cout.WriteEndDocument();
                     cout.Flush();
-                    foo.Close();
-                    foostatus = true;
+                    strumien.Close();
+                    zapisano = true;
                 }
                 catch (Exception e)
                 {
                     logowanie.loguj("Nie udało się utworzyć pliku konfiguracyjnego config.xml. Jest to błąd krytyczny i program został zamknięty. Należy sprawdzić, czy możliwe jest tworzenie plików przez użytkownika w katalogu instalacyjnym programu. Jeśli błąd będzie się powtarzał, skontaktuj się z administratorem systemu, bądź z pomocą techniczną aplikacji. \n\nSzczegóły błędu: " + e.Message, EventLogEntryType.Error);
-                    foostatus = false;
+                    zapisano = false;
                 }
             }
             else
             {
                 return false;
             }
-            return foostatus;
+            return zapisano;
         }
 
 
