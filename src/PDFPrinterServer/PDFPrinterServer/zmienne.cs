@@ -9,7 +9,7 @@ namespace PDFPrinterServer
 {
     public static class zmienne
     {
-        private static extension[] defaultExtesions = {new extension("pdf", "C:\\Program Files\\Foxit PDF Reader\\Foxit Reader.exe", "/p",""),
+        private static extension[] defaultExtensions = {new extension("pdf", "C:\\Program Files\\Foxit PDF Reader\\Foxit Reader.exe", "/p",""),
                     new extension("txt", "write.exe", "/pt",""),
                     new extension("rtf", "write.exe", "/pt","")};
         private static String[] defaultExtensionsMini = {"pdf", "txt", "rtf"};
@@ -39,7 +39,7 @@ namespace PDFPrinterServer
             }
             else
             {
-                rozszerzenia = new List<extension>(defaultExtesions);
+                rozszerzenia = new List<extension>(defaultExtensions);
                 rozszerzenia_mini = new List<string>(defaultExtensionsMini);
             }
 
