@@ -9,13 +9,12 @@ namespace PDFPrinterServer
         {
             string zrodlo = "PDF Printing Server";
             string nazwaLoga = "PDF Printing Server";
-            string wiadomosc = tresc_zdarzenia;
 
             if (!EventLog.SourceExists(zrodlo))
             {
                 EventLog.CreateEventSource(zrodlo, nazwaLoga);
             }
-            EventLog.WriteEntry(zrodlo, wiadomosc, typ);
+            EventLog.WriteEntry(zrodlo, tresc_zdarzenia, typ);
             if (typ == EventLogEntryType.Error)
             {
                 Program.blad_krytyczny();

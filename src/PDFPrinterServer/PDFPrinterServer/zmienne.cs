@@ -29,8 +29,7 @@ namespace PDFPrinterServer
         public static void wczytaj_konfiguracje()
         {
             //  pobranie nazwy domyślnej drukarki systemowej
-            System.Drawing.Printing.PrintDocument foo = new System.Drawing.Printing.PrintDocument();
-            DefaultSystemPrinter = foo.PrinterSettings.PrinterName;
+            DefaultSystemPrinter = new System.Drawing.Printing.PrintDocument().PrinterSettings.PrinterName;
 
             //  sprawdzenie, czy istnieje plik konfiguracyjny i jego wczytanie
             if (File.Exists("config.xml"))
@@ -137,8 +136,7 @@ namespace PDFPrinterServer
                         }
                         if (type != "" && path != "")
                         {
-                            extension temp = new extension(type, path, before_filename, before_printername);
-                            rozszerzenia.Add(temp);
+                            rozszerzenia.Add(new extension(type, path, before_filename, before_printername));
                             rozszerzenia_mini.Add(type.ToLowerInvariant());
                             logowanie.loguj("Pomyślnie załadowano plugin dla plików " + type, EventLogEntryType.Information);
                         }
