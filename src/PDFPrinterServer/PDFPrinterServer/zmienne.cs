@@ -85,10 +85,7 @@ namespace PDFPrinterServer
                         }
                         else
                         {
-                            if (String.Equals(node.Name, "printer", StringComparison.OrdinalIgnoreCase))
-                            {
-                                Printer = node.InnerText;
-                            }
+                            Printer = node.InnerText;
                         }
                     }
                 }
